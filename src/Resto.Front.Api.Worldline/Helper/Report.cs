@@ -50,7 +50,7 @@ namespace Resto.Front.Api.Worldline.Helper
 
             Response response = _executeWithRetry.Execute(() => _worldlineWebSocket.GetResponse(vm, request), vm);
 
-            if (CheckResult(response, Resource.Resource.PrintZReport))
+            if (CheckResult(response, Resource.Resource.PrintXReport))
             {
                 Document document = _documentGenerator.GetDocument(response?.MerchantReceipt);
 

@@ -27,8 +27,11 @@ namespace Resto.Front.Api.Worldline.Helper
             Request request = Request.GetTransaction(DateTime.Now,
                                                      _settingsProvider.LanguageUI,
                                                      _settingsProvider.ECRNameVersion,
-                                                     dialogsDisabled: _settingsProvider.DialogsDisabled,
+                                                     cRN: null,
+                                                     dlgDisabled: _settingsProvider.DialogsDisabled,
                                                      operationsTypes: OperationsTypes.ReadCard,
+                                                     amount: null,
+                                                     reversalType: ReversalType.User,
                                                      nonBankingCardsAllowed: _settingsProvider.NonBankingCardsAllowed);
 
             Response response = _executeWithRetry.Execute(() =>

@@ -83,6 +83,7 @@ namespace Resto.Front.Api.Worldline.Helper
                     _log.DebugInfo($"No response after {counterNoResponse} attempts. Restarting Baltic POS Server...");
                     _serverRestarter.Restart();
                     Thread.Sleep(MILISECOND_AWAIT_AFTER_RESTART);
+                    response = func.Invoke();
                     _log.DebugInfo("Final attempt after restart. Result", response);
                 }
             }

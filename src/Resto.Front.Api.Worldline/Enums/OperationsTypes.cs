@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Resto.Front.Api.Worldline.Enums
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    internal enum OperationsTypes
+    {
+        Sale,
+        Refund,
+        Void,
+        ReadCard,
+        Report,
+        Settlement
+    }
+}

@@ -1,0 +1,7 @@
+namespace Resto.Front.Api.Worldline.Interfaces
+{
+    internal interface IServerRestarter
+    {
+        void Restart();
+    }
+}

@@ -1,0 +1,10 @@
+using Resto.Front.Api.UI;
+using Resto.Front.Api.Worldline.Models;
+
+namespace Resto.Front.Api.Worldline.Interfaces
+{
+    internal interface IWorldlineWebSocket
+    {
+        Response GetResponse(IViewManager viewManager, Request request);
+    }
+}
