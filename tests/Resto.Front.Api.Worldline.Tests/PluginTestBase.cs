@@ -18,6 +18,7 @@ namespace Resto.Front.Api.Worldline.Tests
     public abstract class PluginTestBase : IDisposable
     {
         private readonly TextWriter _console = Console.Out;
+        private readonly string _dataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         private readonly PosServer _server = new PosServer(Settings.Default.ServerURL);
         protected readonly StringWriter Output = new StringWriter();
         protected readonly HostOperationService Operations = new HostOperationService();
@@ -26,7 +27,7 @@ namespace Resto.Front.Api.Worldline.Tests
 
         protected PluginTestBase()
         {
-            Environment.SetEnvironmentVariable(HostIntegrationService.DATA_FOLDER_VARIABLE, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            Environment.SetEnvironmentVariable(HostIntegrationService.DATA_FOLDER_VARIABLE, _dataFolder);
             PluginContext.Log = new HostLog();
             PluginContext.Operations = Operations;
             PluginContext.Integration = new HostIntegrationService();
@@ -58,6 +59,7 @@ namespace Resto.Front.Api.Worldline.Tests
             _plugin.Dispose();
             _server.Dispose();
             Console.SetOut(_console);
+            Directory.Delete(_dataFolder, true);
         }
     }
 }
