@@ -20,21 +20,22 @@ namespace Resto.Front.Api.Worldline.Storages
             _pluginContext = pluginContext;
         }
 
-        public TransactionEntity GetLastTransaction() => Read().LastOrDefault();
+        public TransactionEntity GetLastTransaction() => Read(FilePath).LastOrDefault();
 
-        public TransactionEntity GetTransactionByOrderId(Guid orderId) => Read().FirstOrDefault(x => x.Id == orderId);
+        public TransactionEntity GetTransactionByOrderId(Guid orderId) => Read(FilePath).FirstOrDefault(x => x.Id == orderId);
 
         public void SaveOrUpdate(TransactionEntity transactionEntity)
         {
-            List<TransactionEntity> transactions = Read();
+            string path = FilePath;
+            List<TransactionEntity> transactions = Read(path);
             transactions.RemoveAll(x => x.Id == transactionEntity.Id);
             transactions.Add(transactionEntity);
-            File.WriteAllText(FilePath, JsonConvert.SerializeObject(transactions, Formatting.Indented));
+            File.WriteAllText(path, JsonConvert.SerializeObject(transactions, Formatting.Indented));
         }
 
         private string FilePath => Path.Combine(_pluginContext.PluginIntegrationService.GetDataStorageDirectoryPath(), FILE_NAME);
 
-        private List<TransactionEntity> Read()
-            => File.Exists(FilePath) ? JsonConvert.DeserializeObject<List<TransactionEntity>>(File.ReadAllText(FilePath)) : new List<TransactionEntity>();
+        private static List<TransactionEntity> Read(string path)
+            => File.Exists(path) ? JsonConvert.DeserializeObject<List<TransactionEntity>>(File.ReadAllText(path)) : new List<TransactionEntity>();
     }
 }
