@@ -116,13 +116,12 @@ namespace BalticPosServer
         private static string Euros(int cents) => "EUR " + (cents / 100m).ToString("0.00", CultureInfo.InvariantCulture);
 
         private static string Line(int width, string label, string value)
-        {
-            string line = label + " " + value.PadLeft(Math.Max(width - label.Length - 1, 0));
-            return line.Length > width ? line.Substring(0, width) : line;
-        }
+            => Fit(width, label + " " + value.PadLeft(Math.Max(width - label.Length - 1, 0)));
 
         private static string Receipt(int width, string title, params string[] lines)
-            => string.Join("\n", new[] { title.Length > width ? title.Substring(0, width) : title }.Concat(lines));
+            => string.Join("\n", new[] { Fit(width, title) }.Concat(lines));
+
+        private static string Fit(int width, string line) => line.Length > width ? line.Substring(0, width) : line;
 
         private class JournalEntry
         {

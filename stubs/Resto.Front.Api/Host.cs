@@ -35,8 +35,9 @@ namespace Resto.Front.Api.Host
 
         public void AddClientToOrder(IOrder order, IClient client, ICredentials credentials)
         {
-            ((Order)order).Client = (Client)client;
-            Console.WriteLine($"Order {order.Number}: guest {((Client)client).Name}");
+            var guest = (Client)client;
+            ((Order)order).Client = guest;
+            Console.WriteLine($"Order {order.Number}: guest {guest.Name}");
         }
 
         public void AddErrorMessage(string message, string source) => Console.WriteLine($"Error from {source}: {message}");
