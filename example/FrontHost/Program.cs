@@ -42,15 +42,15 @@ namespace FrontHost
                             case "client":
                                 operations.Clients.Add(new Client(words[1], words[2]));
                                 break;
-                            case "pay":
+                            case "pay" when order != null:
                                 operations.PaymentSystems.Single().Pay(Sum(words[2]), order, new PaymentItem(), Guid.NewGuid(), null, new User(), operations, operations.ReceiptPrinter, viewManager, context);
                                 Console.WriteLine(context.CustomData);
                                 break;
                             case "refund":
-                                operations.PaymentSystems.Single().ReturnPayment(Sum(words[2]), order.Id, Guid.Empty, Guid.NewGuid(), null, new User(), operations.ReceiptPrinter, viewManager, context);
+                                operations.PaymentSystems.Single().ReturnPayment(Sum(words[2]), order?.Id, Guid.Empty, Guid.NewGuid(), null, new User(), operations.ReceiptPrinter, viewManager, context);
                                 Console.WriteLine(context.CustomData);
                                 break;
-                            case "loyalty":
+                            case "loyalty" when order != null:
                                 operations.OrderEditScreenButtons.Values.Single()((order, operations, viewManager));
                                 break;
                             case "x":

@@ -11,6 +11,7 @@ namespace Resto.Front.Api.Worldline.Tests
     {
         [Theory]
         [InlineData("000", true)]
+        [InlineData("050", true)]
         [InlineData("NA", false)]
         [InlineData("105", false)]
         [InlineData("XY", false)]

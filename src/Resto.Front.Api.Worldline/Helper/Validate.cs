@@ -32,7 +32,7 @@ namespace Resto.Front.Api.Worldline.Helper
             _log = pluginContext.Log;
 
             HostDeclineRanges = Enumerable.Range(100, 101).Concat(Enumerable.Range(900, 100)).Select(x => x.ToString());
-            HostApproveRanges = Enumerable.Range(000, 100).Select(x => x.ToString());
+            HostApproveRanges = Enumerable.Range(000, 100).Select(x => x.ToString("000"));
             HostApproveCodes = new HashSet<string>
             {
                 "00",

@@ -131,7 +131,7 @@ namespace Resto.Front.Api.Worldline.PaymentProcessor
             if (!_transactionCoordinator.ValidatePreviousTransaction(viewManager, out string validationMessage))
                 throw new PaymentActionFailedException(validationMessage);
 
-            TransactionEntity transactionEntity = _storage.GetTransactionByOrderId(orderId!.Value);
+            TransactionEntity transactionEntity = _storage.GetTransactionByOrderId(orderId.GetValueOrDefault());
 
             _log.DebugInfo("transactionEntity", transactionEntity);
 
