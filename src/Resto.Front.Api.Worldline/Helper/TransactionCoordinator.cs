@@ -13,7 +13,7 @@ namespace Resto.Front.Api.Worldline.Helper
     {
         #region Fields
 
-        private IPluginContextWrapper w;
+        private IPluginContextWrapper _pluginContext;
         private const string SUCCESS_CODE_TO_VERIFY_PREVIOUS_TRANSACTION = "NF";
         private const int TimePrintAutoVoid = 2 * 1000; // 2s
         private readonly IWorldlineWebSocket _worldlineWebSocket;
@@ -28,11 +28,11 @@ namespace Resto.Front.Api.Worldline.Helper
 
         public TransactionCoordinator(IPluginContextWrapper pluginContext, IStorage storage, IWorldlineWebSocket worldlineWebSocket, IExecuteWithRetry executeWithRetry, IDocumentGenerator documentGenerator)
         {
-            w = pluginContext;
+            _pluginContext = pluginContext;
             _documentGenerator = documentGenerator;
             _worldlineWebSocket = worldlineWebSocket;
             _executeWithRetry = executeWithRetry;
-            _log = w.Log;
+            _log = _pluginContext.Log;
             _storage = storage;
         }
 
@@ -87,8 +87,8 @@ namespace Resto.Front.Api.Worldline.Helper
                 Thread.Sleep(TimePrintAutoVoid);
 
                 Document document = _documentGenerator.GetDocument(response?.CardholderReceipt ?? string.Empty);
-                var printerQueueRef = w.OperationService.TryGetReceiptChequePrinter(false);
-                w.OperationService.Print(printerQueueRef, document, false);
+                var printerQueueRef = _pluginContext.OperationService.TryGetReceiptChequePrinter(false);
+                _pluginContext.OperationService.Print(printerQueueRef, document, false);
 
                 return true;
             }
