@@ -85,7 +85,7 @@ namespace Resto.Front.Api.Worldline.Tests
             var button = Operations.OrderEditScreenButtons.Values.Single();
 
             button((order, Operations, ViewManager));
-            Assert.Contains(string.Format(Resource.Resource.NoGuestСard, PosServer.DEFAULT_CARD), Output.ToString());
+            Assert.Contains(string.Format(Resource.Resource.NoGuestCard, PosServer.DEFAULT_CARD), Output.ToString());
 
             Operations.Clients.Add(new Client("Anna", PosServer.DEFAULT_CARD));
             button((order, Operations, ViewManager));

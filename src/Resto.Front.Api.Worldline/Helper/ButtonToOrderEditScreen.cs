@@ -43,7 +43,7 @@ namespace Resto.Front.Api.Worldline.Helper
             else
             {
                 PluginLog.DebugError(_log, "NoGuestCard");
-                vm.ShowErrorPopup(string.Format(Resource.Resource.NoGuestСard, response.Track2));
+                vm.ShowErrorPopup(string.Format(Resource.Resource.NoGuestCard, response.Track2));
             }
 
             PluginLog.DebugInfo(_log, "Finished");
