@@ -73,7 +73,7 @@ namespace Resto.Front.Api.Worldline.Helper
 
             int hour = DateTime.Now.Hour;
 
-            Request request = Request.GetTransaction(DateTime.Now, _settingsProvider.LanguageUI, _settingsProvider.ECRNameVersion, ExtensionUtilities.GenerateCRN(hour), _settingsProvider.DialogsDisabled, OperationsTypes.Settlement, null, ReversalType.User, _settingsProvider.NonBankingCardsAllowed);
+            Request request = Request.GetTransaction(DateTime.Now, _settingsProvider.LanguageUI, _settingsProvider.ECRNameVersion, hour.GenerateCRN(), _settingsProvider.DialogsDisabled, OperationsTypes.Settlement, null, ReversalType.User, _settingsProvider.NonBankingCardsAllowed);
 
             Response response = _executeWithRetry.Execute(() => _worldlineWebSocket.GetResponse(vm, request), vm);
 
