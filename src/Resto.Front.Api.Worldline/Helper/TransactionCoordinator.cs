@@ -86,7 +86,7 @@ namespace Resto.Front.Api.Worldline.Helper
 
                 Thread.Sleep(TimePrintAutoVoid);
 
-                Document document = _documentGenerator.GetDocument(response?.CardholderReceipt ?? string.Empty);
+                Document document = _documentGenerator.GetDocument(response.CardholderReceipt ?? string.Empty);
                 var printerQueueRef = _pluginContext.OperationService.TryGetReceiptChequePrinter(false);
                 _pluginContext.OperationService.Print(printerQueueRef, document, false);
 

@@ -115,16 +115,7 @@ namespace Resto.Front.Api.Worldline.Helper
 
         public bool VerifyUrl(string serverURL, out Uri uri)
         {
-            if (Uri.TryCreate(serverURL, UriKind.Absolute, out Uri result))
-            {
-                uri = result;
-
-                return true;
-            }
-
-            uri = null;
-
-            return false;
+            return Uri.TryCreate(serverURL, UriKind.Absolute, out uri);
         }
 
         public bool IsValidConfig(out string error)
@@ -132,8 +123,6 @@ namespace Resto.Front.Api.Worldline.Helper
             _log.DebugInfo("Start");
 
             error = string.Empty;
-
-            bool result = true;
 
             if (_settingsProvider.TerminalWaitingTime < MIN_MILISECONDS_TIME_VAITING)
             {
@@ -167,12 +156,7 @@ namespace Resto.Front.Api.Worldline.Helper
                                  + $"\n{nameof(_settingsProvider.LanguageUI)} is {_settingsProvider.LanguageUI}"
                                  + $"\n{nameof(_settingsProvider.ServerUrl)} is {_settingsProvider.ServerUrl}");
 
-            if (!string.IsNullOrEmpty(error))
-            {
-                result = false;
-            }
-
-            return result;
+            return string.IsNullOrEmpty(error);
         }
 
         public bool HasTransactionEntity(TransactionEntity transactionEntity, out string error)

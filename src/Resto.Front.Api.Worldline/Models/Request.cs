@@ -99,7 +99,7 @@ namespace Resto.Front.Api.Worldline.Models
 
         internal static Request GetLastTransaction(TransactionEntity lastTransaction)
         {
-            if (!lastTransaction.RequestJson.TryParseJson(out Request tempRequest, out string message))
+            if (!lastTransaction.RequestJson.TryParseJson(out Request tempRequest, out _))
                 return null;
 
             tempRequest.ReversalType = ReversalType.AutoVoid;
