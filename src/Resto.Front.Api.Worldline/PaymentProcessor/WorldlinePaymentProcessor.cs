@@ -145,7 +145,7 @@ namespace Resto.Front.Api.Worldline.PaymentProcessor
                 throw new PaymentActionFailedException(parceMessage);
             }
 
-            Request ReturnRequest = Models.Request.GetTransaction(DateTime.Now,
+            Request returnRequest = Models.Request.GetTransaction(DateTime.Now,
                                                                   _settingsProvider.LanguageUI,
                                                                   _settingsProvider.ECRNameVersion,
                                                                   oldResponse.RRN,
@@ -156,9 +156,9 @@ namespace Resto.Front.Api.Worldline.PaymentProcessor
                                                                   _settingsProvider.NonBankingCardsAllowed,
                                                                   oldResponse.Invoice);
 
-            Response response = _executeWithRetry.Execute(() => _worldlineWebSocket.GetResponse(viewManager, ReturnRequest), viewManager);
+            Response response = _executeWithRetry.Execute(() => _worldlineWebSocket.GetResponse(viewManager, returnRequest), viewManager);
             TransactionEntity returnTransactionEntity = TransactionEntity.GetTransactionEntity(transactionEntity.Id,
-                                                                                               ReturnRequest,
+                                                                                               returnRequest,
                                                                                                response);
 
             _storage.SaveOrUpdate(returnTransactionEntity);
@@ -177,7 +177,7 @@ namespace Resto.Front.Api.Worldline.PaymentProcessor
         private void SetCustomData(IPaymentDataContext context, Response response)
         {
             if (!string.IsNullOrEmpty(response?.CardholderReceipt) && context != null)
-                context.SetCustomData(response?.CardholderReceipt);
+                context.SetCustomData(response.CardholderReceipt);
         }
     }
 }
